@@ -1,0 +1,13 @@
+namespace GalvaNo.Models;
+
+public sealed class LauncherConfig
+{
+    public string ManifestUrl { get; set; } = "";
+    /// <summary>
+    /// Relative to the launcher (see PathHelper); an absolute path is used as it is.
+    /// </summary>
+    public string GameInstallFolder { get; set; } = "Game";
+    public string GameExecutable { get; set; } = "Branotia.exe";
+    public string GameExecutableMac { get; set; } = "Branotia.app/Contents/MacOS/Branotia";
+    public int MaxParallelDownloads { get; set; } = 4;
+}

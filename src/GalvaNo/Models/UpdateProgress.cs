@@ -1,0 +1,12 @@
+namespace GalvaNo.Models;
+
+public sealed class UpdateProgress
+{
+    public int TotalFiles { get; set; }
+    public int CompletedFiles { get; set; }
+    public long TotalBytes { get; set; }
+    public long DownloadedBytes { get; set; }
+    public string CurrentFile { get; set; } = "";
+
+    public double Fraction => TotalBytes > 0 ? (double)DownloadedBytes / TotalBytes : 0;
+}

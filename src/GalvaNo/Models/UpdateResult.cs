@@ -1,0 +1,7 @@
+namespace GalvaNo.Models;
+
+public enum UpdateResult
+{
+    UpToDate,
+    Updated
+}
