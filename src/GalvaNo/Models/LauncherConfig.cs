@@ -7,7 +7,7 @@ public sealed class LauncherConfig
     /// Relative to the launcher (see PathHelper); an absolute path is used as it is.
     /// </summary>
     public string GameInstallFolder { get; set; } = "Game";
-    public string GameExecutable { get; set; } = "Branotia.exe";
-    public string GameExecutableMac { get; set; } = "Branotia.app/Contents/MacOS/Branotia";
+    public string GameExecutable { get; set; } = "Game.exe";
+    public string GameExecutableMac { get; set; } = "Game.app/Contents/MacOS/Game";
     public int MaxParallelDownloads { get; set; } = 4;
 }
