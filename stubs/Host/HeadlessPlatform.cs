@@ -1,5 +1,5 @@
 // Stand-in for what the MAUI platform supplies and MAUI's portable build lacks: the UI thread's
-// dispatcher, the app package's files and the application handler that closes the app.
+// dispatcher and the app package's files (Program.cs adds the handler that closes the app).
 using System.Collections.Concurrent;
 using System.Reflection;
 using Microsoft.Maui.Dispatching;
