@@ -8,5 +8,7 @@ public sealed class UpdateProgress
     public long DownloadedBytes { get; set; }
     public string CurrentFile { get; set; } = "";
 
-    public double Fraction => TotalBytes > 0 ? (double)DownloadedBytes / TotalBytes : 0;
+    // Bytes when their total is known, else file counts (as extraction reports them).
+    public double Fraction => TotalBytes > 0 ? (double)DownloadedBytes / TotalBytes
+        : TotalFiles > 0 ? (double)CompletedFiles / TotalFiles : 0;
 }

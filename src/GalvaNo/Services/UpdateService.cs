@@ -174,16 +174,14 @@ public sealed class UpdateService
                     throw new InvalidDataException("Hash SHA256 du ZIP incorrect");
             }
 
-            // Extraction reuses the byte fields to carry file counts so the same progress bar
-            // shows extraction.
+            // Extraction reports file counts alone; with no byte total the progress bar follows
+            // them and the view shows the text below.
             var extractProgress = new Progress<(int Current, int Total)>(t =>
             {
                 progress.Report(new UpdateProgress
                 {
                     TotalFiles = t.Total,
                     CompletedFiles = t.Current,
-                    TotalBytes = t.Total,
-                    DownloadedBytes = t.Current,
                     CurrentFile = $"Extraction… {t.Current}/{t.Total} fichiers"
                 });
             });
